@@ -1320,7 +1320,9 @@ namespace eltarel
             {
                 int payload_length;
                 byte[] temp_data = new byte[serial_port.BytesToRead];
-                serial_port.Read(temp_data, 0, temp_data.Length);
+                // Mono's Read waits for data and throws even when no bytes are asked for.
+                if (temp_data.Length > 0)
+                    serial_port.Read(temp_data, 0, temp_data.Length);
                 _receive_data = _receive_data.Concat(temp_data).ToArray();
 
                 while (index < _receive_data.Length)
@@ -1762,6 +1764,7 @@ namespace eltarel
                 label_param.Text = "Select";
                 button_set.Enabled = true;
                 button_get.Enabled = false;
+                comboBox_param.DropDownStyle = ComboBoxStyle.DropDown;
             }
             else if (item_isequal(comboBox_item.Text, item_list.SELF_TEST))
             {

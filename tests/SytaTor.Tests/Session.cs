@@ -40,6 +40,7 @@ namespace SytaTor.Tests
         public Form_config_tool form;
         public string port, module_port, folder;
         Process socat, module;
+        FileStream module_end;
 
         public static void run(string app, Action<Session> test)
         {
@@ -99,6 +100,8 @@ namespace SytaTor.Tests
                 form.Close();
                 form.Dispose();
             }
+            if (module_end != null)
+                module_end.Dispose();
             foreach (Process process in new[] { module, socat })
             {
                 if (process != null && !process.HasExited)
@@ -172,6 +175,9 @@ namespace SytaTor.Tests
         {
             press_connect(port);
             wait_status("Get version success");
+            // Connecting may send up to three version reads; their replies land first.
+            pump(300);
+            wait_status("Get version success");
         }
 
         public void select_tab(string name)
@@ -196,9 +202,8 @@ namespace SytaTor.Tests
             select_item(item);
             pump(100);
             ComboBox box = get<ComboBox>("comboBox_param");
-            if (box.Items.Contains(value))
-                box.SelectedIndex = box.Items.IndexOf(value);
-            else
+            box.SelectedIndex = box.Items.IndexOf(value);
+            if (box.SelectedIndex == -1)
                 box.Text = value;
             get<Button>("button_set").PerformClick();
         }
@@ -224,10 +229,10 @@ namespace SytaTor.Tests
         /// </summary>
         public void write_raw(byte[] bytes)
         {
-            using (FileStream stream = new FileStream(module_port, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
-            {
-                stream.Write(bytes, 0, bytes.Length);
-            }
+            if (module_end == null)
+                module_end = new FileStream(module_port, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+            module_end.Write(bytes, 0, bytes.Length);
+            module_end.Flush();
         }
     }
 }
