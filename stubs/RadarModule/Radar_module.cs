@@ -146,11 +146,11 @@ namespace RadarModule
                 {command_list.CMD_ID_COUNTER_INOUT_REVERSE,      new Byte[] { 0 } },
                 {command_list.CMD_ID_COUNTER_SENSOR_POSITION,    new Byte[] { 0 } },
                 {command_list.CMD_ID_COUNTER_INOUT_COUNT,        new Byte[8] },
-                {command_list.CMD_ID_COUNTER_ENTRANCE_WIDTH,     BitConverter.GetBytes(1.6f) },
+                {command_list.CMD_ID_COUNTER_ENTRANCE_WIDTH,     BitConverter.GetBytes(1.2f) },
                 {command_list.CMD_ID_COUNTER_CEILING_HEIGHT,     BitConverter.GetBytes(2.5f) },
-                {command_list.CMD_ID_COUNTER_MIN_PERSON_HEIGHT,  BitConverter.GetBytes(1.0f) },
-                {command_list.CMD_ID_COUNTER_TRAFFIC_LIGHT_ZONE, BitConverter.GetBytes(0.5f) },
-                {command_list.CMD_ID_COUNTER_SENSITIVITY,        BitConverter.GetBytes(0.5f) } };
+                {command_list.CMD_ID_COUNTER_MIN_PERSON_HEIGHT,  BitConverter.GetBytes(1.1f) },
+                {command_list.CMD_ID_COUNTER_TRAFFIC_LIGHT_ZONE, BitConverter.GetBytes(0.3f) },
+                {command_list.CMD_ID_COUNTER_SENSITIVITY,        BitConverter.GetBytes(0.7f) } };
         }
 
         /// <summary>

@@ -208,6 +208,17 @@ namespace SytaTor.Tests
             get<Button>("button_set").PerformClick();
         }
 
+        /// <summary>
+        /// A mouse click on the control: its Click, then its MouseClick.
+        /// </summary>
+        public void click(Control control)
+        {
+            MethodInfo on_click = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo on_mouse_click = typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance);
+            on_click.Invoke(control, new object[] { EventArgs.Empty });
+            on_mouse_click.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+        }
+
         public void console(string line)
         {
             module.StandardInput.WriteLine(line);
