@@ -262,7 +262,7 @@ namespace RadarModule
 
         static void handle_frame(command_list command, Byte[] payload)
         {
-            Console.WriteLine("received {0} [{1}]", command, BitConverter.ToString(payload));
+            Console.WriteLine("received {0} [{1}]", command, payload.Length <= 16 ? BitConverter.ToString(payload) : payload.Length + " bytes");
             if (app == "bootloader")
             {
                 handle_bootloader_frame(command, payload);
