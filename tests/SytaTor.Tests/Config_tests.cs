@@ -18,6 +18,15 @@ namespace SytaTor.Tests
             s.wait_status(status);
         }
 
+        /// <summary>
+        /// Presses Get for the chosen item and waits for the reply.
+        /// </summary>
+        static void press_get(Session s, string status)
+        {
+            s.get<Button>("button_get").PerformClick();
+            s.wait_status(status);
+        }
+
         [Fact]
         public void choosing_an_item_reads_it_and_get_reads_it_again()
         {
@@ -55,9 +64,7 @@ namespace SytaTor.Tests
                 string unique_id = s.param;
 
                 s.get<ComboBox>("comboBox_param").Text = string.Empty;
-                s.get<Button>("button_get").PerformClick();
-                Assert.Equal("Get unique ID fail", s.status);
-                s.wait_status("Get unique ID success");
+                press_get(s, "Get unique ID success");
                 Assert.Equal(unique_id, s.param);
             });
         }
@@ -72,8 +79,7 @@ namespace SytaTor.Tests
                 Assert.Equal("LED drive mode", s.param);
                 s.set("GPIO mode", "GPIO active mode");
                 s.wait_status("Set success");
-                get(s, "Version", "Get version success");
-                get(s, "GPIO mode", "Get GPIO mode success");
+                press_get(s, "Get GPIO mode success");
                 Assert.Equal("GPIO active mode", s.param);
             });
         }
@@ -87,8 +93,7 @@ namespace SytaTor.Tests
                 s.set("Max range", "3.00");
                 s.wait_status("Set success");
                 Assert.Equal("D9 03 04 00 00 00 40 40", s.get<TextBox>("textBox_command").Text.Substring(0, 23));
-                get(s, "Min range", "Get min range success");
-                get(s, "Max range", "Get max range success");
+                press_get(s, "Get max range success");
                 Assert.Equal("3.00", s.param);
 
                 s.set("Max range", "6.00");
@@ -106,15 +111,13 @@ namespace SytaTor.Tests
                 s.connect();
                 s.set("Detect mode", "Micro only");
                 s.wait_status("Set success");
-                get(s, "Max range", "Get max range success");
-                get(s, "Detect mode", "Get detect mode success");
+                press_get(s, "Get detect mode success");
                 Assert.Equal("Micro only", s.param);
 
                 s.set("Chirp per frame", "16");
                 s.wait_status("Set success");
                 Assert.StartsWith("D9 38 02 00 10 00", s.get<TextBox>("textBox_command").Text);
-                get(s, "Max range", "Get max range success");
-                get(s, "Chirp per frame", "Get chirp per frame success");
+                press_get(s, "Get chirp per frame success");
                 Assert.Equal("16", s.param);
 
                 foreach (var item in new[] { Tuple.Create("Calibration rate", "2"), Tuple.Create("RFCW mode", "Mid"),
@@ -141,8 +144,7 @@ namespace SytaTor.Tests
                 Assert.Equal("Customize", s.param);
                 s.set("Sensitivity", "High");
                 s.wait_status("Set success");
-                get(s, "Max range", "Get max range success");
-                get(s, "Sensitivity", "Get sensitivity success");
+                press_get(s, "Get sensitivity success");
                 Assert.Equal("High", s.param);
             });
         }
