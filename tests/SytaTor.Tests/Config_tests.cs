@@ -228,9 +228,7 @@ namespace SytaTor.Tests
         {
             Session.run(null, s =>
             {
-                s.press_connect(s.port);
-                s.write_raw(s.frame(0x00, Encoding.ASCII.GetBytes("Radar Presence V3.2.1")));
-                s.wait_status("Get version success");
+                s.connect_answering("Radar Presence V3.2.1");
                 s.select_tab("Presence event");
                 RichTextBox log = s.get<RichTextBox>("richTextBox_calibrate");
                 Func<string, byte[]> calibration = text => s.frame(0x10, Encoding.ASCII.GetBytes(text));

@@ -41,9 +41,7 @@ namespace SytaTor.Tests
         {
             Session.run(null, s =>
             {
-                s.press_connect(s.port);
-                s.write_raw(s.frame(0x00, Encoding.ASCII.GetBytes("Radar Presence V3.2.1")));
-                s.wait_status("Get version success");
+                s.connect_answering("Radar Presence V3.2.1");
                 s.select_tab("Presence event");
                 byte[] payload = BitConverter.GetBytes(12340UL).Concat(BitConverter.GetBytes(2.0f)).Concat(BitConverter.GetBytes(0.25f)).ToArray();
                 s.write_raw(s.frame(0x06, payload));
@@ -127,9 +125,7 @@ namespace SytaTor.Tests
         {
             Session.run(null, s =>
             {
-                s.press_connect(s.port);
-                s.write_raw(s.frame(0x00, Encoding.ASCII.GetBytes("Radar Counter V2.1.0")));
-                s.wait_status("Get version success");
+                s.connect_answering("Radar Counter V2.1.0");
                 s.select_tab("Counter event");
                 s.write_raw(s.frame(0x14, BitConverter.GetBytes(5.0f)).Concat(s.frame(0x1A, BitConverter.GetBytes(2.0f))).ToArray());
                 s.wait_for(() => s.get<TrackBar>("trackBar_ceiling_height").Value == 20, "the ceiling height");

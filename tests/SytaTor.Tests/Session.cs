@@ -180,6 +180,16 @@ namespace SytaTor.Tests
             wait_status("Get version success");
         }
 
+        /// <summary>
+        /// Connects with no stand-in on the other end: the test answers the version read itself.
+        /// </summary>
+        public void connect_answering(string version)
+        {
+            press_connect(port);
+            write_raw(frame(0x00, System.Text.Encoding.ASCII.GetBytes(version)));
+            wait_status("Get version success");
+        }
+
         public void select_tab(string name)
         {
             TabControl tabs = get<TabControl>("tabControl_main");
