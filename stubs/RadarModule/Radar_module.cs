@@ -385,7 +385,7 @@ namespace RadarModule
         }
 
         /// <summary>
-        /// The bootloader serves its version and the flash commands only.
+        /// The bootloader serves its version, BOOT_ENTER (staying in the bootloader) and the flash commands only.
         /// </summary>
         static void handle_bootloader_frame(command_list command, Byte[] payload)
         {
@@ -393,6 +393,9 @@ namespace RadarModule
             {
                 case command_list.CMD_ID_VERSION:
                     send_frame(command, Encoding.ASCII.GetBytes("IFXBOOT V1.0.4"));
+                    break;
+                case command_list.CMD_ID_BOOT_ENTER:
+                    send_ack(command, payload.SequenceEqual(boot_pattern));
                     break;
                 case command_list.CMD_ID_ERASE_FLASH:
                     flash_image.Clear();

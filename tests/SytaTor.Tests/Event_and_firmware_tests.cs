@@ -248,11 +248,29 @@ namespace SytaTor.Tests
         }
 
         [Fact]
-        public void firmware_update_reports_bad_files_and_silent_modules()
+        public void firmware_update_runs_from_a_module_in_its_bootloader()
         {
-            Session.run("presence", s =>
+            Session.run("bootloader", s =>
             {
                 s.connect();
+                s.select_tab("Firmware update");
+                flash(s, new byte[0]);
+                s.wait_status("Firmware flash content invalid", 15000);
+
+                // The failed update left the module in its bootloader; the next one runs through.
+                flash(s, new byte[2 * 512]);
+                s.wait_status("Flashing finish and success", 20000);
+                Assert.Equal(100, s.get<ProgressBar>("progressBar").Value);
+                s.wait_for(() => s.tab_names().Contains("Presence event"), "the presence app");
+            });
+        }
+
+        [Fact]
+        public void firmware_update_reports_bad_files_and_silent_modules()
+        {
+            Session.run(null, s =>
+            {
+                s.connect_answering("Radar Presence V3.2.1");
                 s.select_tab("Firmware update");
                 s.get<TextBox>("textBox_file").Text = Path.Combine(s.folder, "missing.bin");
                 s.get<Button>("button_flash").PerformClick();
@@ -261,10 +279,7 @@ namespace SytaTor.Tests
                 flash(s, new byte[100]);
                 s.wait_status("Bin file format invalid");
 
-                flash(s, new byte[0]);
-                s.wait_status("Firmware flash content invalid", 15000);
-
-                // The module now runs its bootloader, which does not answer BOOT_ENTER.
+                // No module answers BOOT_ENTER.
                 flash(s, new byte[512]);
                 s.wait_status("Fail to enter bootloader mode", 15000);
             });
