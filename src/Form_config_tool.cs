@@ -681,11 +681,12 @@ namespace eltarel
                                         // Values outside the accepted range are ignored. In range,
                                         // metres are scaled by 10 to the track bar's tenth-metre
                                         // steps, so 1.6 m sets the bar to 16; Convert.ToInt32
-                                        // rounds to the nearest step.
+                                        // rounds to the nearest step, and the bar stops at its
+                                        // minimum.
                                         if ((entrance_width >= 0.5f) && (entrance_width <= 3.0f))
                                         {
                                             label_entrance_width.Text = string.Format("{0:0.0}", entrance_width);
-                                            trackBar_entrance_width.Value = Convert.ToInt32(entrance_width * 10.0f);
+                                            trackBar_entrance_width.Value = Math.Max(trackBar_entrance_width.Minimum, Convert.ToInt32(entrance_width * 10.0f));
                                         }
                                     }
                                     break;
@@ -755,7 +756,7 @@ namespace eltarel
                                         if ((ceiling_height >= 0.5f) && (ceiling_height <= 3.0f))
                                         {
                                             label_ceiling_height.Text = string.Format("{0:0.0}",ceiling_height);
-                                            trackBar_ceiling_height.Value = Convert.ToInt32(ceiling_height * 10.0f);
+                                            trackBar_ceiling_height.Value = Math.Max(trackBar_ceiling_height.Minimum, Convert.ToInt32(ceiling_height * 10.0f));
                                         }
                                     }
                                     break;
@@ -2370,7 +2371,8 @@ namespace eltarel
             timer_thread.Abort();
             if (serial_port != null && serial_port.IsOpen)
             {
-                while (serial_port.BytesToWrite != 0) { serial_port.Close(); }
+                while (serial_port.BytesToWrite != 0) { Thread.Sleep(10); }
+                serial_port.Close();
             }
         }
 
