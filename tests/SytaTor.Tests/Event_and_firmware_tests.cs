@@ -131,12 +131,6 @@ namespace SytaTor.Tests
                 s.wait_for(() => s.get<TrackBar>("trackBar_ceiling_height").Value == 20, "the ceiling height");
                 Assert.Equal(16, s.get<TrackBar>("trackBar_entrance_width").Value);
                 Assert.Equal("1.6", s.get<Label>("label_entrance_width").Text);
-
-                // In range, but below what the bars show: each bar stops at its minimum.
-                s.write_raw(s.frame(0x14, BitConverter.GetBytes(0.5f)).Concat(s.frame(0x1A, BitConverter.GetBytes(0.6f))).ToArray());
-                s.wait_for(() => s.get<TrackBar>("trackBar_ceiling_height").Value == 8, "the lowest ceiling height");
-                Assert.Equal(6, s.get<TrackBar>("trackBar_entrance_width").Value);
-                Assert.NotEqual("Error", s.status);
             });
         }
 

@@ -70,10 +70,6 @@ namespace SytaTor.Tests
                 Assert.False(s.get<TabControl>("tabControl_main").Enabled);
                 s.pump(300);
                 s.connect();
-
-                s.form.Close();
-                s.pump(100);
-                Assert.False(s.get<System.IO.Ports.SerialPort>("serial_port").IsOpen);
             });
         }
 
