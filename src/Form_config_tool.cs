@@ -2319,7 +2319,7 @@ namespace eltarel
         }
 
         /// <summary>
-        /// Unchecking the box runs checkBox_save_calbration_file_CheckChanged, which closes the
+        /// Unchecking the box runs checkBox_save_calibration_file_CheckedChanged, which closes the
         /// file and clears the field. The file is not closed here directly.
         /// </summary>
         private void calibration_file_close()
@@ -2407,7 +2407,7 @@ namespace eltarel
         /// and writes the header. The temperature column is included only if polling is on at that
         /// moment. Unchecking closes the file.
         /// </summary>
-        private void checkBox_save_calbration_file_CheckChanged(object sender, EventArgs e)
+        private void checkBox_save_calibration_file_CheckedChanged(object sender, EventArgs e)
         {
             if (checkBox_save_calibration_file.Checked)
             {
@@ -2502,7 +2502,7 @@ namespace eltarel
         private System.Windows.Forms.GroupBox groupBox_sensor_orientation;
         private System.Windows.Forms.RadioButton radioButton_orientation_landscape;
         private System.Windows.Forms.RadioButton radioButton_orientation_portrait;
-        private System.Windows.Forms.GroupBox groupBox_min_preson_height;
+        private System.Windows.Forms.GroupBox groupBox_min_person_height;
         private System.Windows.Forms.Label label_min_person_height;
         private System.Windows.Forms.TrackBar trackBar_min_person_height;
         private System.Windows.Forms.Label label_out_count;
@@ -2514,7 +2514,7 @@ namespace eltarel
         private System.Windows.Forms.GroupBox groupBox_counter_sensitivity;
         private System.Windows.Forms.GroupBox groupBox_entrance_width;
         private System.Windows.Forms.FlowLayoutPanel flowLayoutPanel_counter_config;
-        private System.Windows.Forms.GroupBox groupBox_ceiling_hight;
+        private System.Windows.Forms.GroupBox groupBox_ceiling_height;
         private System.Windows.Forms.TrackBar trackBar_ceiling_height;
         private System.Windows.Forms.TrackBar trackBar_entrance_width;
         private System.Windows.Forms.TrackBar trackBar_counter_sensitivity;
@@ -2579,10 +2579,10 @@ namespace eltarel
             this.groupBox_sensor_position = new System.Windows.Forms.GroupBox();
             this.radioButton_position_side = new System.Windows.Forms.RadioButton();
             this.radioButton_position_ceiling = new System.Windows.Forms.RadioButton();
-            this.groupBox_ceiling_hight = new System.Windows.Forms.GroupBox();
+            this.groupBox_ceiling_height = new System.Windows.Forms.GroupBox();
             this.label_ceiling_height = new System.Windows.Forms.Label();
             this.trackBar_ceiling_height = new System.Windows.Forms.TrackBar();
-            this.groupBox_min_preson_height = new System.Windows.Forms.GroupBox();
+            this.groupBox_min_person_height = new System.Windows.Forms.GroupBox();
             this.label_min_person_height = new System.Windows.Forms.Label();
             this.trackBar_min_person_height = new System.Windows.Forms.TrackBar();
             this.groupBox_entrance_width = new System.Windows.Forms.GroupBox();
@@ -2628,9 +2628,9 @@ namespace eltarel
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox_count_image)).BeginInit();
             this.flowLayoutPanel_counter_config.SuspendLayout();
             this.groupBox_sensor_position.SuspendLayout();
-            this.groupBox_ceiling_hight.SuspendLayout();
+            this.groupBox_ceiling_height.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.trackBar_ceiling_height)).BeginInit();
-            this.groupBox_min_preson_height.SuspendLayout();
+            this.groupBox_min_person_height.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.trackBar_min_person_height)).BeginInit();
             this.groupBox_entrance_width.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.trackBar_entrance_width)).BeginInit();
@@ -3069,8 +3069,8 @@ namespace eltarel
             | System.Windows.Forms.AnchorStyles.Left)));
             this.flowLayoutPanel_counter_config.AutoScroll = true;
             this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_sensor_position);
-            this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_ceiling_hight);
-            this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_min_preson_height);
+            this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_ceiling_height);
+            this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_min_person_height);
             this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_entrance_width);
             this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_traffic_light_zone);
             this.flowLayoutPanel_counter_config.Controls.Add(this.groupBox_counter_sensitivity);
@@ -3118,16 +3118,16 @@ namespace eltarel
             this.radioButton_position_ceiling.UseVisualStyleBackColor = true;
             this.radioButton_position_ceiling.MouseClick += new System.Windows.Forms.MouseEventHandler(this.radioButton_position_ceiling_CheckedChanged);
             // 
-            // groupBox_ceiling_hight
+            // groupBox_ceiling_height
             // 
-            this.groupBox_ceiling_hight.Controls.Add(this.label_ceiling_height);
-            this.groupBox_ceiling_hight.Controls.Add(this.trackBar_ceiling_height);
-            this.groupBox_ceiling_hight.Location = new System.Drawing.Point(3, 79);
-            this.groupBox_ceiling_hight.Name = "groupBox_ceiling_hight";
-            this.groupBox_ceiling_hight.Size = new System.Drawing.Size(200, 74);
-            this.groupBox_ceiling_hight.TabIndex = 10;
-            this.groupBox_ceiling_hight.TabStop = false;
-            this.groupBox_ceiling_hight.Text = "Ceiling height (m)";
+            this.groupBox_ceiling_height.Controls.Add(this.label_ceiling_height);
+            this.groupBox_ceiling_height.Controls.Add(this.trackBar_ceiling_height);
+            this.groupBox_ceiling_height.Location = new System.Drawing.Point(3, 79);
+            this.groupBox_ceiling_height.Name = "groupBox_ceiling_height";
+            this.groupBox_ceiling_height.Size = new System.Drawing.Size(200, 74);
+            this.groupBox_ceiling_height.TabIndex = 10;
+            this.groupBox_ceiling_height.TabStop = false;
+            this.groupBox_ceiling_height.Text = "Ceiling height (m)";
             // 
             // label_ceiling_height
             // 
@@ -3150,16 +3150,16 @@ namespace eltarel
             this.trackBar_ceiling_height.ValueChanged += new System.EventHandler(this.trace_ceiling_height_changed);
             this.trackBar_ceiling_height.MouseCaptureChanged += new System.EventHandler(this.trace_ceiling_height_change_confirmed);
             // 
-            // groupBox_min_preson_height
+            // groupBox_min_person_height
             // 
-            this.groupBox_min_preson_height.Controls.Add(this.label_min_person_height);
-            this.groupBox_min_preson_height.Controls.Add(this.trackBar_min_person_height);
-            this.groupBox_min_preson_height.Location = new System.Drawing.Point(3, 159);
-            this.groupBox_min_preson_height.Name = "groupBox_min_preson_height";
-            this.groupBox_min_preson_height.Size = new System.Drawing.Size(200, 74);
-            this.groupBox_min_preson_height.TabIndex = 0;
-            this.groupBox_min_preson_height.TabStop = false;
-            this.groupBox_min_preson_height.Text = "Min person height (m)";
+            this.groupBox_min_person_height.Controls.Add(this.label_min_person_height);
+            this.groupBox_min_person_height.Controls.Add(this.trackBar_min_person_height);
+            this.groupBox_min_person_height.Location = new System.Drawing.Point(3, 159);
+            this.groupBox_min_person_height.Name = "groupBox_min_person_height";
+            this.groupBox_min_person_height.Size = new System.Drawing.Size(200, 74);
+            this.groupBox_min_person_height.TabIndex = 0;
+            this.groupBox_min_person_height.TabStop = false;
+            this.groupBox_min_person_height.Text = "Min person height (m)";
             // 
             // label_min_person_height
             // 
@@ -3455,7 +3455,7 @@ namespace eltarel
             this.checkBox_save_calibration_file.TabIndex = 0;
             this.checkBox_save_calibration_file.Text = "save to file";
             this.checkBox_save_calibration_file.UseVisualStyleBackColor = true;
-            this.checkBox_save_calibration_file.CheckedChanged += new System.EventHandler(this.checkBox_save_calbration_file_CheckChanged);
+            this.checkBox_save_calibration_file.CheckedChanged += new System.EventHandler(this.checkBox_save_calibration_file_CheckedChanged);
             // 
             // tabPage_signal_verification
             // 
@@ -3572,11 +3572,11 @@ namespace eltarel
             this.flowLayoutPanel_counter_config.ResumeLayout(false);
             this.groupBox_sensor_position.ResumeLayout(false);
             this.groupBox_sensor_position.PerformLayout();
-            this.groupBox_ceiling_hight.ResumeLayout(false);
-            this.groupBox_ceiling_hight.PerformLayout();
+            this.groupBox_ceiling_height.ResumeLayout(false);
+            this.groupBox_ceiling_height.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.trackBar_ceiling_height)).EndInit();
-            this.groupBox_min_preson_height.ResumeLayout(false);
-            this.groupBox_min_preson_height.PerformLayout();
+            this.groupBox_min_person_height.ResumeLayout(false);
+            this.groupBox_min_person_height.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.trackBar_min_person_height)).EndInit();
             this.groupBox_entrance_width.ResumeLayout(false);
             this.groupBox_entrance_width.PerformLayout();
@@ -3888,8 +3888,8 @@ namespace eltarel
             flowLayoutPanel_counter_config.Controls.Add(groupBox_sensor_position);
             if(radioButton_position_ceiling.Checked)
             {
-                flowLayoutPanel_counter_config.Controls.Add(groupBox_ceiling_hight);
-                flowLayoutPanel_counter_config.Controls.Add(groupBox_min_preson_height);
+                flowLayoutPanel_counter_config.Controls.Add(groupBox_ceiling_height);
+                flowLayoutPanel_counter_config.Controls.Add(groupBox_min_person_height);
             }
             flowLayoutPanel_counter_config.Controls.Add(groupBox_entrance_width);
             flowLayoutPanel_counter_config.Controls.Add(groupBox_traffic_light_zone);

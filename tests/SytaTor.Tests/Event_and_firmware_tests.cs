@@ -162,8 +162,8 @@ namespace SytaTor.Tests
                 Control.ControlCollection panel = s.get<FlowLayoutPanel>("flowLayoutPanel_counter_config").Controls;
                 s.click(s.get<RadioButton>("radioButton_position_side"));
                 s.wait_status("Set sensor position success");
-                Assert.False(panel.Contains(s.get<GroupBox>("groupBox_ceiling_hight")));
-                Assert.False(panel.Contains(s.get<GroupBox>("groupBox_min_preson_height")));
+                Assert.False(panel.Contains(s.get<GroupBox>("groupBox_ceiling_height")));
+                Assert.False(panel.Contains(s.get<GroupBox>("groupBox_min_person_height")));
                 s.click(s.get<RadioButton>("radioButton_orientation_landscape"));
                 s.wait_status("Set orientation success");
                 s.click(s.get<CheckBox>("checkBox_reverse"));
@@ -187,7 +187,7 @@ namespace SytaTor.Tests
 
                 s.click(s.get<RadioButton>("radioButton_position_ceiling"));
                 s.wait_status("Set sensor position success");
-                Assert.True(panel.Contains(s.get<GroupBox>("groupBox_ceiling_hight")));
+                Assert.True(panel.Contains(s.get<GroupBox>("groupBox_ceiling_height")));
             });
         }
 
