@@ -382,9 +382,9 @@ namespace eltarel
             label_in_count.Text = "0";
             label_out_count.Text = "0";
 
-            this.FormClosing += new FormClosingEventHandler(Form1_Closing); 
+            this.FormClosing += new FormClosingEventHandler(Form_Closing); 
 
-            // The temperature timer starts with the form and runs until Form1_Closing aborts it.
+            // The temperature timer starts with the form and runs until Form_Closing aborts it.
             timer_thread = new Thread(()=> { timer_event(); });
             timer_thread.Start();
         }
@@ -2363,7 +2363,7 @@ namespace eltarel
         /// Stops the firmware and timer threads before the form goes away; both marshal work onto
         /// it with Invoke.
         /// </summary>
-        private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void Form_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (fw_update_thread != null && fw_update_thread.IsAlive)
                 fw_update_thread.Abort();
@@ -3103,7 +3103,7 @@ namespace eltarel
             this.radioButton_position_side.TabIndex = 1;
             this.radioButton_position_side.Text = "Side";
             this.radioButton_position_side.UseVisualStyleBackColor = true;
-            this.radioButton_position_side.MouseClick += new System.Windows.Forms.MouseEventHandler(this.radioButton_position_side_CheckedChanged);
+            this.radioButton_position_side.MouseClick += new System.Windows.Forms.MouseEventHandler(this.radioButton_position_side_MouseClick);
             // 
             // radioButton_position_ceiling
             // 
@@ -3116,7 +3116,7 @@ namespace eltarel
             this.radioButton_position_ceiling.TabStop = true;
             this.radioButton_position_ceiling.Text = "Ceiling";
             this.radioButton_position_ceiling.UseVisualStyleBackColor = true;
-            this.radioButton_position_ceiling.MouseClick += new System.Windows.Forms.MouseEventHandler(this.radioButton_position_ceiling_CheckedChanged);
+            this.radioButton_position_ceiling.MouseClick += new System.Windows.Forms.MouseEventHandler(this.radioButton_position_ceiling_MouseClick);
             // 
             // groupBox_ceiling_height
             // 
@@ -3147,8 +3147,8 @@ namespace eltarel
             this.trackBar_ceiling_height.Size = new System.Drawing.Size(188, 45);
             this.trackBar_ceiling_height.TabIndex = 7;
             this.trackBar_ceiling_height.Value = 16;
-            this.trackBar_ceiling_height.ValueChanged += new System.EventHandler(this.trace_ceiling_height_changed);
-            this.trackBar_ceiling_height.MouseCaptureChanged += new System.EventHandler(this.trace_ceiling_height_change_confirmed);
+            this.trackBar_ceiling_height.ValueChanged += new System.EventHandler(this.trackBar_ceiling_height_changed);
+            this.trackBar_ceiling_height.MouseCaptureChanged += new System.EventHandler(this.trackBar_ceiling_height_change_confirmed);
             // 
             // groupBox_min_person_height
             // 
@@ -3179,8 +3179,8 @@ namespace eltarel
             this.trackBar_min_person_height.Size = new System.Drawing.Size(188, 45);
             this.trackBar_min_person_height.TabIndex = 1;
             this.trackBar_min_person_height.Value = 10;
-            this.trackBar_min_person_height.ValueChanged += new System.EventHandler(this.trace_min_person_height_changed);
-            this.trackBar_min_person_height.MouseCaptureChanged += new System.EventHandler(this.trace_min_person_height_change_confirmed);
+            this.trackBar_min_person_height.ValueChanged += new System.EventHandler(this.trackBar_min_person_height_changed);
+            this.trackBar_min_person_height.MouseCaptureChanged += new System.EventHandler(this.trackBar_min_person_height_change_confirmed);
             // 
             // groupBox_entrance_width
             // 
@@ -3211,8 +3211,8 @@ namespace eltarel
             this.trackBar_entrance_width.Size = new System.Drawing.Size(188, 45);
             this.trackBar_entrance_width.TabIndex = 9;
             this.trackBar_entrance_width.Value = 16;
-            this.trackBar_entrance_width.ValueChanged += new System.EventHandler(this.trace_entrance_width_changed);
-            this.trackBar_entrance_width.MouseCaptureChanged += new System.EventHandler(this.trace_entrance_width_change_confirmed);
+            this.trackBar_entrance_width.ValueChanged += new System.EventHandler(this.trackBar_entrance_width_changed);
+            this.trackBar_entrance_width.MouseCaptureChanged += new System.EventHandler(this.trackBar_entrance_width_change_confirmed);
             // 
             // groupBox_traffic_light_zone
             // 
@@ -3242,8 +3242,8 @@ namespace eltarel
             this.trackBar_traffic_light_zone.Size = new System.Drawing.Size(188, 45);
             this.trackBar_traffic_light_zone.TabIndex = 6;
             this.trackBar_traffic_light_zone.Value = 10;
-            this.trackBar_traffic_light_zone.ValueChanged += new System.EventHandler(this.trace_traffic_light_zone_changed);
-            this.trackBar_traffic_light_zone.MouseCaptureChanged += new System.EventHandler(this.trace_traffic_light_zone_change_confirmed);
+            this.trackBar_traffic_light_zone.ValueChanged += new System.EventHandler(this.trackBar_traffic_light_zone_changed);
+            this.trackBar_traffic_light_zone.MouseCaptureChanged += new System.EventHandler(this.trackBar_traffic_light_zone_change_confirmed);
             // 
             // groupBox_counter_sensitivity
             // 
@@ -3273,8 +3273,8 @@ namespace eltarel
             this.trackBar_counter_sensitivity.Size = new System.Drawing.Size(188, 45);
             this.trackBar_counter_sensitivity.TabIndex = 8;
             this.trackBar_counter_sensitivity.Value = 5;
-            this.trackBar_counter_sensitivity.ValueChanged += new System.EventHandler(this.trace_counter_sensitivity_changed);
-            this.trackBar_counter_sensitivity.MouseCaptureChanged += new System.EventHandler(this.trace_counter_sensitivity_change_confirmed);
+            this.trackBar_counter_sensitivity.ValueChanged += new System.EventHandler(this.trackBar_counter_sensitivity_changed);
+            this.trackBar_counter_sensitivity.MouseCaptureChanged += new System.EventHandler(this.trackBar_counter_sensitivity_change_confirmed);
             // 
             // groupBox_sensor_orientation
             // 
@@ -3902,11 +3902,11 @@ namespace eltarel
         /// drag ends, so one command goes out per drag. Values set from device replies are not sent
         /// back, and only mouse input sends.
         /// </summary>
-        private void trace_ceiling_height_changed(object sender, EventArgs e)
+        private void trackBar_ceiling_height_changed(object sender, EventArgs e)
         {
             label_ceiling_height.Text = string.Format("{0:0.0}", trackBar_ceiling_height.Value/10.0f);
         }
-        private void trace_ceiling_height_change_confirmed(object sender, EventArgs e)
+        private void trackBar_ceiling_height_change_confirmed(object sender, EventArgs e)
         {
             // Track bar steps are tenths of a metre, sent as a 4-byte float, so 16 becomes 1.6.
             Byte[] element = BitConverter.GetBytes(trackBar_ceiling_height.Value / 10.0f);
@@ -3914,42 +3914,42 @@ namespace eltarel
             toolStripStatusLabel_status.Text = string.Empty;
         }
 
-        private void trace_min_person_height_changed(object sender, EventArgs e)
+        private void trackBar_min_person_height_changed(object sender, EventArgs e)
         {
             label_min_person_height.Text = string.Format("{0:0.0}", trackBar_min_person_height.Value/10.0f);
         }
-        private void trace_min_person_height_change_confirmed(object sender, EventArgs e)
+        private void trackBar_min_person_height_change_confirmed(object sender, EventArgs e)
         {
             Byte[] element = BitConverter.GetBytes(trackBar_min_person_height.Value / 10.0f);
             send_command(element, (int)command_list.CMD_ID_COUNTER_MIN_PERSON_HEIGHT);
             toolStripStatusLabel_status.Text = string.Empty;
         }
 
-        private void trace_entrance_width_changed(object sender, EventArgs e)
+        private void trackBar_entrance_width_changed(object sender, EventArgs e)
         {
             label_entrance_width.Text = string.Format("{0:0.0}", trackBar_entrance_width.Value / 10.0f);
         }
-        private void trace_entrance_width_change_confirmed(object sender, EventArgs e)
+        private void trackBar_entrance_width_change_confirmed(object sender, EventArgs e)
         {
             Byte[] element = BitConverter.GetBytes(trackBar_entrance_width.Value / 10.0f);
             send_command(element, (int)command_list.CMD_ID_COUNTER_ENTRANCE_WIDTH);
             toolStripStatusLabel_status.Text = string.Empty;
         }
-        private void trace_traffic_light_zone_changed(object sender, EventArgs e)
+        private void trackBar_traffic_light_zone_changed(object sender, EventArgs e)
         {
             label_traffic_light_zone.Text = string.Format("{0:0.0}", trackBar_traffic_light_zone.Value / 10.0f);
         }
-        private void trace_traffic_light_zone_change_confirmed(object sender, EventArgs e)
+        private void trackBar_traffic_light_zone_change_confirmed(object sender, EventArgs e)
         {
             Byte[] element = BitConverter.GetBytes(trackBar_traffic_light_zone.Value / 10.0f);
             send_command(element, (int)command_list.CMD_ID_COUNTER_TRAFFIC_LIGHT_ZONE);
             toolStripStatusLabel_status.Text = string.Empty;
         }
-        private void trace_counter_sensitivity_changed(object sender, EventArgs e)
+        private void trackBar_counter_sensitivity_changed(object sender, EventArgs e)
         {
             label_counter_sensitivity.Text = string.Format("{0:0.0}", trackBar_counter_sensitivity.Value / 10.0f);
         }
-        private void trace_counter_sensitivity_change_confirmed(object sender, EventArgs e)
+        private void trackBar_counter_sensitivity_change_confirmed(object sender, EventArgs e)
         {
             Byte[] element = BitConverter.GetBytes(trackBar_counter_sensitivity.Value / 10.0f);
             send_command(element, (int)command_list.CMD_ID_COUNTER_SENSITIVITY);
@@ -3959,7 +3959,7 @@ namespace eltarel
         /// Wired to MouseClick, so only user clicks send. 0 is ceiling and 1 is side, as in
         /// counter_position.
         /// </summary>
-        private void radioButton_position_ceiling_CheckedChanged(object sender, EventArgs e)
+        private void radioButton_position_ceiling_MouseClick(object sender, EventArgs e)
         {
             update_counter_config_panel();
             Byte[] element = new Byte[1];
@@ -3970,7 +3970,7 @@ namespace eltarel
                 toolStripStatusLabel_status.Text = string.Empty;
             }
         }
-        private void radioButton_position_side_CheckedChanged(object sender, EventArgs e)
+        private void radioButton_position_side_MouseClick(object sender, EventArgs e)
         {
             update_counter_config_panel();
             Byte[] element = new Byte[1];
