@@ -3612,12 +3612,12 @@ namespace eltarel
 
         private void button_select_Click(object sender, EventArgs e)
         {
-            OpenFileDialog choofdlog = new OpenFileDialog();
-            choofdlog.Filter = "Bin Files (.bin)|*.bin|All Files (*.*)|*.*";
+            OpenFileDialog file_dialog = new OpenFileDialog();
+            file_dialog.Filter = "Bin Files (.bin)|*.bin|All Files (*.*)|*.*";
 
-            if (choofdlog.ShowDialog() == DialogResult.OK)
+            if (file_dialog.ShowDialog() == DialogResult.OK)
             {
-                textBox_file.Text = choofdlog.FileName.ToString();
+                textBox_file.Text = file_dialog.FileName;
                 textBox_file.SelectionStart = textBox_file.Text.Length;
             }
         }
