@@ -407,7 +407,7 @@ namespace eltarel
                 // folded in.
                 crc_value = (UInt16)(((crc_value >> 8) & 0xFF) | ((crc_value << 8) & 0xFF00));
                 src_value = (UInt16)(src_data[i] & 0xFF);
-                crc_value ^= (UInt16)(src_value);
+                crc_value ^= src_value;
 
                 crc_value ^= (UInt16)(((crc_value & 0xff) >> 4) & 0xFFFF);
                 crc_value ^= (UInt16)((crc_value << 12) & 0xFFFF);
@@ -424,7 +424,7 @@ namespace eltarel
         /// </summary>
         private void command_handle(Byte[] src_data, int length)
         {
-            int command_id = (int)src_data[1];
+            int command_id = src_data[1];
             bool reset_triggered = false;
 
             try
@@ -434,8 +434,8 @@ namespace eltarel
                 // previous non-ACK reply.
                 if ((command_id == (int)command_list.CMD_ID_ACK) && (length >= 2))
                 {
-                    ack_command = (int)src_data[4];
-                    ack_result = (int)src_data[5];
+                    ack_command = src_data[4];
+                    ack_result = src_data[5];
                 }
                 else
                 {
@@ -881,7 +881,7 @@ namespace eltarel
                                         if(comboBox_param.Items.Count == 4)
                                             comboBox_param.Items.Add("Customize");
                                     }
-                                    comboBox_param.SelectedIndex = (int)recv_payload[0];
+                                    comboBox_param.SelectedIndex = recv_payload[0];
                                     toolStripStatusLabel_status.Text = "Get sensitivity success";
                                 }
                                 break;
@@ -892,7 +892,7 @@ namespace eltarel
                                     // lists built in set_item_changed must stay in the device's
                                     // value order. An index past the end of the list throws and
                                     // ends in the Error status.
-                                    comboBox_param.SelectedIndex = (int)recv_payload[0];
+                                    comboBox_param.SelectedIndex = recv_payload[0];
                                     toolStripStatusLabel_status.Text = "Get event control success";
                                 }
                                 break;
@@ -959,7 +959,7 @@ namespace eltarel
                             case (int)command_list.CMD_ID_DETECT_MODE:
                                 if (length > 0)
                                 {
-                                    comboBox_param.SelectedIndex = (short)recv_payload[0];
+                                    comboBox_param.SelectedIndex = recv_payload[0];
                                     toolStripStatusLabel_status.Text = "Get detect mode success";
                                 }
                                 break;
@@ -968,7 +968,7 @@ namespace eltarel
                                 // give 16 characters.
                                 if (length >= 8)
                                 {
-                                    comboBox_param.Text = BitConverter.ToString(recv_payload, 0, length).Replace("-", string.Empty); ;
+                                    comboBox_param.Text = BitConverter.ToString(recv_payload, 0, length).Replace("-", string.Empty);
                                     toolStripStatusLabel_status.Text = "Get unique ID success";
                                 }
                                 break;
@@ -977,7 +977,7 @@ namespace eltarel
                                 // in counter_gpio_mode.
                                 if (recv_payload[0] <= 1)
                                 {
-                                    comboBox_param.SelectedIndex = (short)recv_payload[0];
+                                    comboBox_param.SelectedIndex = recv_payload[0];
                                 }
                                 toolStripStatusLabel_status.Text = "Get GPIO mode success";
                                 break;
@@ -2020,8 +2020,7 @@ namespace eltarel
 
         private void button_get_Click(object sender, EventArgs e)
         {
-            int command;
-            command = get_command_id();
+            int command = get_command_id();
             textBox_ack.Text = string.Empty;
 
             // The failure text is set first and replaced by the reply handler on success. A
@@ -2109,10 +2108,8 @@ namespace eltarel
         /// </summary>
         private void button_set_Click(object sender, EventArgs e)
         {
-            int command;
+            int command = get_command_id();
             Byte[] payload = null;
-
-            command = get_command_id();
 
             try
             {
@@ -3766,9 +3763,7 @@ namespace eltarel
                 return;
             }
 
-            int recv_result;
-
-            recv_result = flash_firmware_send_command(boot_pattern, (int)command_list.CMD_ID_BOOT_ENTER, 500);
+            int recv_result = flash_firmware_send_command(boot_pattern, (int)command_list.CMD_ID_BOOT_ENTER, 500);
             
             // Any result of 0 or less is failure, whether a rejecting ACK or no reply at all.
             if(recv_result<=0)
@@ -3806,7 +3801,7 @@ namespace eltarel
 
             Invoke((MethodInvoker)delegate
             {
-                    toolStripStatusLabel_status.Text = string.Format("Flashing...0%");
+                    toolStripStatusLabel_status.Text = "Flashing...0%";
             });
 
             while (flash_index < flash_index_max)
