@@ -1284,7 +1284,7 @@ namespace eltarel
         /// is the payload length plus 6 bytes. A 16-byte payload (length bytes 0x10 0x00) gives a
         /// 22-byte frame. A partial frame stays in the buffer until later reads complete it.
         /// </summary>
-        private void _Serial_DataProcess()
+        private void serial_data_process()
         {
             int index = 0;
 
@@ -1422,11 +1422,11 @@ namespace eltarel
         /// polling whatever serial_port refers to, including ports opened later. command_handle
         /// runs synchronously on this thread, so frames are handled strictly in arrival order.
         /// </summary>
-        private void Serial_DataReceivedHandler()
+        private void serial_data_rx_loop()
         {
             while(true)
             {
-                _Serial_DataProcess();
+                serial_data_process();
                 System.Threading.Thread.Sleep(10);
             }
         }
@@ -2263,7 +2263,7 @@ namespace eltarel
                     // serial_port anew on each poll.
                     if (serial_data_rx_thread == null)
                     {
-                        serial_data_rx_thread = new Thread(Serial_DataReceivedHandler);
+                        serial_data_rx_thread = new Thread(serial_data_rx_loop);
                         serial_data_rx_thread.Start();
                     }
 
